@@ -1,0 +1,7 @@
+using System;
+using System.Data;
+
+public class GlobalValues
+{
+    public static DataSet dsAudit;
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Data;
+
+public class getDataFromSQLandFormat
+{
+    private string strSql;
+
+    public getDataFromSQLandFormat(string strQuery)
+    {
+        strSql = strQuery;
+    }
+
+    // The report's rows for the signed-in user: through the custodian filter when they have an owner, dates in the user's time zone.
+    public DataTable getData(ref DataSet dsInput)
+    {
+        HDDatabase hdd = new HDDatabase();
+        DataTable dtData = hdd.GetDataTable(strSql);
+        if (dtData.Columns.Contains("owner_id"))
+        {
+            SecurityFilter SF = new SecurityFilter();
+            DataSet dsSecuredData = SF.GetFilterDataset(strSql);
+            if (dsSecuredData.Tables.Count > 0)
+                dtData = dsSecuredData.Tables[0].Copy();
+        }
+        DynamicDisplayI dsp = new DynamicDisplayI();
+        try
+        {
+            string sTimeZone = dsp.getUserSetting("sy_usr", "time_zone", "sy_timezone", "utc_offset", "timezone_id");
+            foreach (DataColumn col in dtData.Columns)
+            {
+                if (col.DataType != typeof(DateTime))
+                    continue;
+                foreach (DataRow dr in dtData.Rows)
+                {
+                    if (dr[col] != DBNull.Value)
+                        dr[col] = dsp.getUsersDT(dr[col].ToString(), sTimeZone);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            LogWriter.WriteLog("getDataFromSQLandFormat.getData : Error : " + ex.Message);
+        }
+        dtData.TableName = "ReportData";
+        return dtData;
+    }
+}
