@@ -2743,7 +2743,7 @@ using System.Collections.Specialized;
                         sCommaSep = sCommaSep.TrimEnd(',');
                     }
                 }
-                string Sql = "select mem_id,mem_name from sy_acr_mem where acr_id = '1b8bcdd101823723' and mem_value1 = 'true' and mem_value1 not in (" + sCommaSep + ") order by mem_name";
+                string Sql = "select mem_id,mem_name from sy_acr_mem where acr_id = '1b8bcdd101823723' and mem_value1 = 'true' and mem_id not in (" + sCommaSep + ") order by mem_name";
                 DataTable dtType = hdd.GetDataTable(Sql);
                 if (dtType != null)
                 {
