@@ -225,7 +225,7 @@ class TdsSession
             catch (SqliteException ex)
             {
                 Error(w, ex.Message);
-                Done(w, done, (ushort)(inProc ? 0x02 : 0x02), 0, 0);
+                Done(w, done, 0x02, 0, 0);
                 return false;
             }
         }
