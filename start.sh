@@ -24,6 +24,8 @@ PIDS=()
 stop() { for p in "${PIDS[@]}"; do kill "$p" 2>/dev/null || true; done; wait 2>/dev/null || true; }
 trap stop EXIT
 trap 'exit 0' INT TERM
+LOCK=/tmp/.X$DISPLAY_NUM-lock
+[ -f "$LOCK" ] && ! kill -0 "$(tr -d ' ' <"$LOCK")" 2>/dev/null && rm -f "$LOCK" "/tmp/.X11-unix/X$DISPLAY_NUM"
 Xvfb ":$DISPLAY_NUM" -nolisten tcp >"$RUN/xvfb.log" 2>&1 & PIDS+=($!)
 "$RUN/sqlserver/SqlServer" "$SQL_PORT" "$DB" "$TOP/src/App_Data/maxblox.sql" >"$RUN/sqlserver.log" 2>&1 & PIDS+=($!)
 (cd "$RUN" && DISPLAY=":$DISPLAY_NUM" exec fastcgi-mono-server4 "/applications=/:$ROOT" "/socket=tcp:127.0.0.1:$FCGI_PORT") >"$RUN/mono.log" 2>&1 & PIDS+=($!)
