@@ -38,7 +38,7 @@ public class Master
                 for (int i = 0; i < dt.Columns.Count; i++)
                 {
                     string strColumn = dt.Columns[i].ColumnName;
-                    cmd.Parameters.AddWithValue("@p" + i, dr[i] == null ? DBNull.Value : dr[i]);
+                    cmd.Parameters.AddWithValue("@p" + i, dr[i]);
                     if (strOperation.ToUpper() == "INSERT")
                     {
                         strColumns += (strColumns == "" ? "" : ",") + "[" + strColumn + "]";

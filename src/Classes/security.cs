@@ -5,7 +5,6 @@ using System.Web;
 
 public class security
 {
-
     // The sign-in page, with the page to come back to.
     public string SessionExpiryURL
     {
@@ -34,11 +33,11 @@ public class security
         return strValue == "1" || strValue.ToLower() == "true";
     }
 
-    private string getPagesetObject(string strPagesetId)
+    // A column of the page set's first page.
+    private string getPagesetPage(string strPagesetId, string strColumn)
     {
-        HDDatabase hdd = new HDDatabase();
-        return hdd.GetColumnValue("select B.object_id from sy_pgs S, sy_pgs_mem M, sy_pg B where S.pageset_id = '" + (strPagesetId ?? "").Replace("'", "''")
-            + "' and M.pageset_id = S.af_row_id and B.page_id = M.page_id order by M.seq");
+        DataTable dtPage = new PageInfoLoad().GetPageSetPageCtrlInfo(strPagesetId).Tables["Page"];
+        return dtPage.Rows.Count == 0 ? "" : dtPage.Rows[0][strColumn].ToString();
     }
 
     public bool checkObjectMenuAccess(string strMenuId)
@@ -47,15 +46,13 @@ public class security
         string strPagesetId = hdd.GetColumnValue("select pageset_id from sy_mnu where menu_id = '" + strMenuId.Replace("'", "''") + "'");
         if (strPagesetId == "")
             return false;
-        return getObjectRightsForUser(getPagesetObject(strPagesetId), "read");
+        return getObjectRightsForUser(getPagesetPage(strPagesetId, "object_id"), "read");
     }
 
     // The record is in the page set's table and the user's custodian filter lets it through.
     public bool checkRecordAccess(string strPK, string strPagesetId)
     {
-        HDDatabase hdd = new HDDatabase();
-        string strTable = hdd.GetColumnValue("select B.page_table_name from sy_pgs S, sy_pgs_mem M, sy_pg B where S.pageset_id = '" + strPagesetId.Replace("'", "''")
-            + "' and M.pageset_id = S.af_row_id and B.page_id = M.page_id order by M.seq");
+        string strTable = getPagesetPage(strPagesetId, "page_table_name");
         if (strTable == "")
             return false;
         SecurityFilter SF = new SecurityFilter();
@@ -83,7 +80,7 @@ public class security
 
     public void getPagesetRights(string strPagesetId, out bool bEdit, out bool bCreate, out bool bDelete)
     {
-        string strObjectId = getPagesetObject(strPagesetId);
+        string strObjectId = getPagesetPage(strPagesetId, "object_id");
         bEdit = getObjectRightsForUser(strObjectId, "edit");
         bCreate = getObjectRightsForUser(strObjectId, "create");
         bDelete = getObjectRightsForUser(strObjectId, "delete");
@@ -91,6 +88,6 @@ public class security
 
     public bool getRightsForMRUObjects(string strPagesetId, string strRight)
     {
-        return getObjectRightsForUser(getPagesetObject(strPagesetId), strRight);
+        return getObjectRightsForUser(getPagesetPage(strPagesetId, "object_id"), strRight);
     }
 }
