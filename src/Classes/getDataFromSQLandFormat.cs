@@ -14,10 +14,13 @@ public class getDataFromSQLandFormat
     public DataTable getData(ref DataSet dsInput)
     {
         HDDatabase hdd = new HDDatabase();
+        SecurityFilter SF = new SecurityFilter();
+        // An object's query ("... from <table> where 1=1") passes the filter on its table's owner_id, selected or not.
+        if (dsInput.Tables["p_sy_report"].Rows[0]["rpt_base_object"].ToString().ToLower() != "true")
+            strSql += " and (" + SF.QueryForAFAdmin() + " " + SF.QueryForCustodianFilter() + ")";
         DataTable dtData = hdd.GetDataTable(strSql);
         if (dtData.Columns.Contains("owner_id"))
         {
-            SecurityFilter SF = new SecurityFilter();
             DataSet dsSecuredData = SF.GetFilterDataset(strSql);
             if (dsSecuredData.Tables.Count > 0)
                 dtData = dsSecuredData.Tables[0].Copy();

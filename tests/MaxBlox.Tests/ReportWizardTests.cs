@@ -51,6 +51,9 @@ public class ReportWizardTests
         Browser j = SignedIn("jdoe", Wizard);
         Assert.DoesNotContain("rbPredefinedObjects", j.Html);
         Assert.Matches("<input[^>]*txt_owner_id\"[^>]*disabled", j.Html);
+        Assert.Contains("<script language=\"javascript\" src=\"../../../js/JScript.js\"", a.Html);
+        a.Get("/SqlAudit/FlexAdmin/Report/LookUp.aspx?bind_id=92");
+        Assert.Matches("data-val=\"e51e0327224a2eb9\"[^>]*>afadmin</a>.*data-val=\"7d2c4a9e1b3f5a60\"[^>]*>jdoe</a>", a.Html);
     }
 
     [Fact]
@@ -132,6 +135,7 @@ public class ReportWizardTests
         Assert.Equal("7d2c4a9e1b3f5a60", Db.Value("select owner_id from sy_report where af_row_id = '" + key + "'"));
         Assert.Equal("sales_order", Db.Value("select object_id from sy_report_obj where rpt_id = '" + key + "'"));
         Assert.Equal(new[] { "order_no", "grand_total" }, Db.Rows("select attrib_id from sy_report_att where rpt_id = '" + key + "' order by attrib_sequence").Select(r => r[0]));
+        Assert.Contains(">w8<", b.Get(b.Location).Html);
     }
 
     [Fact]
@@ -202,8 +206,10 @@ public class ReportWizardTests
         b.Post(button: Next);
         b.Post(button: Z + "btnView");
         Assert.Contains("window.open('ReportFrame.aspx'", b.Html);
-        b.Post(button: Z + "HeaderContainer$imgNewWindow1.x");
+        Assert.Equal("Order No;SO-1001;SO-1002;SO-1003", b.Open("ReportFrame.aspx").Report());
+        b.Post(values: new Dictionary<string, string> { { Caption(b, "order_no"), "Number" } }, button: Z + "HeaderContainer$imgNewWindow1.x");
         Assert.Contains("window.open('Report.aspx'", b.Html);
+        Assert.Equal("Number;SO-1001;SO-1002;SO-1003", b.Open("Report.aspx").Report());
     }
 
     [Fact]
@@ -224,6 +230,7 @@ public class ReportWizardTests
         Browser b = SignedIn("afadmin", Wizard);
         b.Post(button: Z + "StartNavigationTemplateContainerID$CancelButton", follow: false);
         Assert.Equal("/SqlAudit/FlexAdmin/Report/DisplayGrid.aspx?pgs_id=ps_report&mn=45", b.Location);
+        Assert.Contains(">" + Report + "<", b.Get(b.Location).Html);
     }
 
     [Fact]
@@ -232,6 +239,7 @@ public class ReportWizardTests
         Browser b = SignedIn("afadmin", Wizard);
         b.Get(Wizard + "&PK=" + Report + "&VMODE=1", follow: false);
         Assert.Equal("/SqlAudit/FlexAdmin/Report/Report.aspx?pgs_id=ps_report&PK=" + Report, b.Location);
+        Assert.Equal("Order,Customer Name;SO-1001,Acme Ltd;SO-1002,Globex;SO-1003,Initech", b.Get(b.Location).Report());
         b.Get("/SqlAudit/FlexAdmin/Report/ReportWizard.aspx?action=1&ID=" + Report, follow: false, referer: "/DisplayGrid.aspx?pgs_id=ps_report&mn=45");
         Assert.Equal("/SqlAudit/FlexAdmin/Report/ReportWizard.aspx?mn=45&pgs_id=ps_report", b.Location);
         b.Get("/SqlAudit/FlexAdmin/Report/ReportWizard.aspx?action=1&ID=" + Report + "&VMode=1", follow: false, referer: "/DisplayGrid.aspx?pgs_id=ps_report&mn=45");

@@ -16,6 +16,8 @@ public class Browser
     public const string Z = P + "wz_Report$";
     public const string TransDoc = "/TransDocCreate.aspx?pgs_id=transaction_document&mn=m_transdoc";
     public const string Wizard = "/SqlAudit/FlexAdmin/Report/ReportWizard.aspx?pgs_id=ps_report&mn=45";
+    public const string List = "/DisplayGrid.aspx?pgs_id=transaction_document&mn=m_transdoc";
+    public const string ReportList = "/SqlAudit/FlexAdmin/Report/DisplayGrid.aspx?pgs_id=ps_report&mn=45";
     public static readonly string Base = Environment.GetEnvironmentVariable("MAXBLOX_URL") ?? "http://127.0.0.1:8080";
     readonly HttpClient client;
 
@@ -30,6 +32,11 @@ public class Browser
         client = new HttpClient(handler);
         client.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (X11; Linux aarch64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/156.0.0.0 Safari/537.36");
     }
+
+    Browser(HttpClient client) { this.client = client; }
+
+    // A window that the page opens (window.open), in the same session.
+    public Browser Open(string url) { return new Browser(client).Get(new Uri(Url, url).ToString()); }
 
     public static Browser SignedIn(string user, string url)
     {

@@ -88,6 +88,7 @@ public class TransactionDocumentTests
         Assert.Equal("line_total", Db.Value("select attrib_id from sy_trans_doc_totals where trans_doc = '" + key + "'"));
         Assert.Single(Db.Rows("select * from sy_trans_doc_grand_total where trans_doc = '" + key + "'"));
         Assert.Equal(new object[] { "so_tax_percent", 1L }, Db.Rows("select percentage_field, seq from sy_tax_fields where master_object = '" + key + "'").Single());
+        Assert.Contains(">" + key + "<", b.Get(b.Location).Html);
     }
 
     [Fact]
@@ -152,6 +153,19 @@ public class TransactionDocumentTests
         j.Get(TransDoc + "&PK=" + Db.Value("select af_row_id from sy_transaction_document where sort_by = 'd10'") + "&VMODE=1");
         Assert.Contains("btnEditTop", j.Html);
         Assert.DoesNotContain("btnDelTop", j.Html);
+    }
+
+    [Fact]
+    public void L1_List_ShowsTheRecordsTheUserMaySeeWithTheirLinks()
+    {
+        Assert.StartsWith("/Login.aspx?ReturnUrl=", new Browser().Get(List, follow: false).Location);
+        Browser b = SignedIn("afadmin", List);
+        foreach (string link in new[] { "&amp;PK=" + Doc + "&amp;VMODE=1\">View", "&amp;PK=" + Doc + "\">Edit", "&amp;PK=" + Doc + "&amp;CPY=0\">Copy", "\">New" })
+            Assert.Contains("href=\"TransDocCreate.aspx?pgs_id=transaction_document&amp;mn=m_transdoc" + link + "</a>", b.Html);
+        Browser j = SignedIn("jdoe", List);
+        Assert.DoesNotContain(Doc, j.Html);
+        j.Get("/DisplayGrid.aspx?pgs_id=ps_users&mn=m_users");
+        Assert.Contains("You do not have sufficient access permission.", j.Html);
     }
 
     [Fact]

@@ -2,6 +2,7 @@
 
 <%@ Register Assembly="Microsoft.ReportViewer.WebForms" Namespace="Microsoft.Reporting.WebForms" TagPrefix="rsweb" %>
 <asp:Content ID="Content3" ContentPlaceHolderID="ContentPlaceHolder3" runat="server">
+<script language="javascript" src="../../../js/JScript.js" type="text/javascript"></script>
     <asp:Wizard ID="wz_Report" runat="server" Width="100%" ActiveStepIndex="0" DisplaySideBar="false" DisplayCancelButton="true" HeaderText="Report Wizard"
         OnNextButtonClick="wz_Report_NextButtonClick" OnPreviousButtonClick="wz_Report_PreviousButtonClick" OnCancelButtonClick="wz_Report_CancelButtonClick"
         OnFinishButtonClick="wizReport_FinishButtonClick" OnActiveStepChanged="wz_Report_ActiveStepChanged">

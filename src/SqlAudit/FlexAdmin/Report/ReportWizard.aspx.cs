@@ -1370,7 +1370,6 @@ using System.Collections.Specialized;
         {
             if (fillInputData(ref dsInputInfo))
             {
-                if (IsEdit)
                 {
                     if (Session["ReportInput"] == null)
                     {
