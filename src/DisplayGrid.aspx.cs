@@ -15,7 +15,7 @@ public partial class DisplayGrid : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        Theme = Session["theme"].ToString();
+        if (Session["theme"] != null) Theme = Session["theme"].ToString();
         this.Title = "MaxBlox";
     }
 

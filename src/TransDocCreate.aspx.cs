@@ -32,7 +32,7 @@ public partial class Default2
 
                 sql = "Transaction_Document_Master_Add_1";
                 fill_lookup_lists(System.Data.CommandType.StoredProcedure, sql, p_transaction_document_owner_id, "p_transaction_document_name", "p_transaction_document_id");
-                System.Data.OleDb.OleDbDataReader dr1;
+                System.Data.OleDb.OleDbDataReader dr1 = null;
                 try
                 {
                     sql = "Transaction_Document_Master_Add_2";
@@ -54,6 +54,11 @@ public partial class Default2
                 {
                     lblmessage.Text = ex.Message;
                 }
+                finally
+                {
+                    if (dr1 != null && !dr1.IsClosed)
+                        dr1.Close();
+                }
             }
             else
             {
@@ -65,7 +70,7 @@ public partial class Default2
                 btnSaveNewTop.Visible = false;
                 sql = "Transaction_Document_Master_Add_1";
                 fill_lookup_lists(System.Data.CommandType.StoredProcedure, sql, p_transaction_document_owner_id, "p_transaction_document_name", "p_transaction_document_id");
-                System.Data.OleDb.OleDbDataReader dr;
+                System.Data.OleDb.OleDbDataReader dr = null;
                 try
                 {
                     sql = "Transaction_Document_Master_Update_1";
@@ -93,7 +98,7 @@ public partial class Default2
                             DDChildFields.SelectedValue = System.Convert.ToString(dr["totals_field_id"]);
                         }
                         tdtotals.NoWrap = true;
-                        tdtotals.InnerHtml = lbltotals.Text + ": " + dr["totals_field_name"] + "&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;<input name=\"btntotals\" type=\"button\" id=\"btntotals\" class=\"defaultFont\" onclick=\"window.open('TransDocTotalFieldCreate.aspx?rownum=0','','toolbar=no,menubar=no,scrollbars=yes,resizable=no,width=500,height=200,top=100,left=100');\" value=\"Edit\" />";
+                        tdtotals.InnerHtml = lbltotals.Text + ": " + HttpUtility.HtmlEncode(System.Convert.ToString(dr["totals_field_name"])) + "&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;<input name=\"btntotals\" type=\"button\" id=\"btntotals\" class=\"defaultFont\" onclick=\"window.open('TransDocTotalFieldCreate.aspx?rownum=0','','toolbar=no,menubar=no,scrollbars=yes,resizable=no,width=500,height=200,top=100,left=100');\" value=\"Edit\" />";
                         btnUpdate.Visible = true;
                         btnSave.Visible = false;
                         btnSaveNew.Visible = false;
@@ -114,7 +119,7 @@ public partial class Default2
                         //Grand Total Fields
                         p_trans_doc_grand_total_grand_total_attrib_id.SelectedValue = dr["grand_total_attrib_id"].ToString();
                         p_trans_doc_grand_total_associated_child_attrib_id.SelectedValue = dr["gt_associated_child_attrib_id"].ToString();
-                        p_trans_doc_grand_total_active.Checked = System.Convert.ToBoolean(dr["gt_active"]);
+                        p_trans_doc_grand_total_active.Checked = !System.Convert.IsDBNull(dr["gt_active"]) && System.Convert.ToBoolean(dr["gt_active"]);
                         p_trans_doc_grand_total_af_row_id.Value = dr["gt_af_row_id"].ToString();
                     }
                     if (!((dr.IsClosed)))
@@ -125,6 +130,11 @@ public partial class Default2
                 catch (Exception ex)
                 {
                     lblmessage.Text = ex.Message;
+                }
+                finally
+                {
+                    if (dr != null && !dr.IsClosed)
+                        dr.Close();
                 }
             }
         }
@@ -256,6 +266,12 @@ public partial class Default2
                 db.AddWithValue("p_transaction_document_total_methodology_id", 1);
                 db.AddWithValue("p_transaction_document_created_by", this.p_external_user_id);
                 db.AddWithValue("p_transaction_document_modified_by", null);
+                if (db.checkDuplicates("spTaxonomy_Duplicate", "p_transaction_document_master_object", "p_transaction_document_child_object", "p_transaction_document_child_field", "p_field_text", "p_master_field_text", "p_transaction_document_owner_id"))
+                {
+                    lblmessage.Text = "This is a duplicate entry.<br />Please change the selections to create a new transaction document";
+                    lblmessage.ForeColor = System.Drawing.Color.Red;
+                    return;
+                }
                 sql = "Transaction_Document_Master_Insert";
                 cmd = fill_command(sql);
                 cmd.ExecuteNonQuery();
@@ -365,11 +381,14 @@ public partial class Default2
                 {
                     if (p_TotalsFieldID == "NULL")
                     {
-                        //do delete
-                        db.AddWithValue("p_transaction_doc_totals_af_row_id", System.Convert.ToInt32(hftotalsafrowid.Value));
-                        sql = "Transaction_Document_Totals_Delete";
-                        cmd = fill_command(sql);
-                        cmd.ExecuteNonQuery();
+                        if (hftotalsafrowid.Value.Trim().Length > 0)
+                        {
+                            //do delete
+                            db.AddWithValue("p_transaction_doc_totals_af_row_id", System.Convert.ToInt32(hftotalsafrowid.Value));
+                            sql = "Transaction_Document_Totals_Delete";
+                            cmd = fill_command(sql);
+                            cmd.ExecuteNonQuery();
+                        }
                     }
                     else
                     {

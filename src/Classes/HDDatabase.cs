@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
@@ -6,6 +7,7 @@ using System.Web;
 public class HDDatabase
 {
     private string strConnection;
+    private SqlTransaction sqlTransaction;
 
     public HDDatabase()
     {
@@ -17,12 +19,22 @@ public class HDDatabase
         strConnection = connectionString;
     }
 
-    public DataSet GetDataset(string sql)
+    // Commands of ExecuteCmdObj then run in that transaction, on its connection.
+    public HDDatabase(SqlTransaction trans)
+    {
+        sqlTransaction = trans;
+    }
+
+    // The rows of the query, with the values of its @ parameters when it has any.
+    public DataSet GetDataset(string sql, List<SqlParameter> lstParams = null)
     {
         DataSet dse = new DataSet();
         try
         {
             SqlDataAdapter sda = new SqlDataAdapter(sql, strConnection);
+            if (lstParams != null)
+                foreach (SqlParameter p in lstParams)
+                    sda.SelectCommand.Parameters.AddWithValue(p.ParameterName, p.Value);
             sda.Fill(dse);
         }
         catch (Exception err)
@@ -32,9 +44,9 @@ public class HDDatabase
         return dse;
     }
 
-    public DataTable GetDataTable(string sql)
+    public DataTable GetDataTable(string sql, List<SqlParameter> lstParams = null)
     {
-        DataSet dse = GetDataset(sql);
+        DataSet dse = GetDataset(sql, lstParams);
         if (dse.Tables.Count > 0)
             return dse.Tables[0];
         return new DataTable();
@@ -65,6 +77,12 @@ public class HDDatabase
 
     public int ExecuteCmdObj(SqlCommand cmd)
     {
+        if (sqlTransaction != null)
+        {
+            cmd.Connection = sqlTransaction.Connection;
+            cmd.Transaction = sqlTransaction;
+            return cmd.ExecuteNonQuery();
+        }
         using (SqlConnection con = new SqlConnection(strConnection))
         {
             con.Open();

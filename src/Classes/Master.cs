@@ -21,8 +21,9 @@ public class Master
         set { strDeleteMessage = value; }
     }
 
-    // INSERT or UPDATE (by af_row_id) every row of the input tables into the tables of their pages, in one transaction.
-    public bool ProcessOperation(DataSet dsPageInfo, DataSet dsInput, string strOperation)
+    // INSERT or UPDATE (by af_row_id) every row of the input tables into the tables of their pages, in one transaction:
+    // the caller's, when it hands one in (it then commits or rolls back), else a transaction of its own.
+    public bool ProcessOperation(DataSet dsPageInfo, DataSet dsInput, string strOperation, SqlTransaction trans = null)
     {
         List<SqlCommand> commands = new List<SqlCommand>();
         foreach (DataTable dt in dsInput.Tables)
@@ -59,7 +60,7 @@ public class Master
                 commands.Add(cmd);
             }
         }
-        return execute(commands);
+        return execute(commands, trans);
     }
 
     // DELETE the record of that key from the tables of the page set.
@@ -72,7 +73,7 @@ public class Master
             cmd.Parameters.AddWithValue("@af_row_id", strKey);
             commands.Add(cmd);
         }
-        return execute(commands);
+        return execute(commands, null);
     }
 
     private string getTableName(DataSet dsPageInfo, string strPageId)
@@ -85,33 +86,38 @@ public class Master
         return "";
     }
 
-    private bool execute(List<SqlCommand> commands)
+    private bool execute(List<SqlCommand> commands, SqlTransaction outer)
     {
-        SqlConnection con = new SqlConnection(HttpContext.Current.Session["dbcon"].ToString());
-        SqlTransaction trans = null;
+        SqlConnection con = outer != null ? outer.Connection : new SqlConnection(HttpContext.Current.Session["dbcon"].ToString());
+        SqlTransaction trans = outer;
         try
         {
-            con.Open();
-            trans = con.BeginTransaction();
+            if (outer == null)
+            {
+                con.Open();
+                trans = con.BeginTransaction();
+            }
             foreach (SqlCommand cmd in commands)
             {
                 cmd.Connection = con;
                 cmd.Transaction = trans;
                 cmd.ExecuteNonQuery();
             }
-            trans.Commit();
+            if (outer == null)
+                trans.Commit();
             return true;
         }
         catch (Exception err)
         {
             strErrorMessage = err.Message;
             LogWriter.WriteLog("Master.ProcessOperation: Error: " + err.Message);
-            try { if (trans != null) trans.Rollback(); } catch { }
+            try { if (trans != null && outer == null) trans.Rollback(); } catch { }
             return false;
         }
         finally
         {
-            con.Dispose();
+            if (outer == null)
+                con.Dispose();
         }
     }
 }

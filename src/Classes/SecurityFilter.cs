@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Web;
 
 public class SecurityFilter
@@ -37,12 +39,12 @@ public class SecurityFilter
     }
 
     // The rows of the query that the user's custodian filter lets through.
-    public DataSet GetFilterDataset(string strQuery)
+    public DataSet GetFilterDataset(string strQuery, List<SqlParameter> lstParams = null)
     {
         HDDatabase hdd = new HDDatabase();
         string strCondition = getCondition("Q.owner_id");
         if (strCondition == "")
-            return hdd.GetDataset(strQuery);
-        return hdd.GetDataset("select * from (" + strQuery + ") Q where " + strCondition);
+            return hdd.GetDataset(strQuery, lstParams);
+        return hdd.GetDataset("select * from (" + strQuery + ") Q where " + strCondition, lstParams);
     }
 }

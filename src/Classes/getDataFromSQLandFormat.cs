@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 
 public class getDataFromSQLandFormat
 {
     private string strSql;
+    private List<SqlParameter> lstParams;
 
-    public getDataFromSQLandFormat(string strQuery)
+    // The query, and the values of its @ parameters (a predefined query's $name$ and #date#) when it has any.
+    public getDataFromSQLandFormat(string strQuery, List<SqlParameter> lstQueryParams = null)
     {
         strSql = strQuery;
+        lstParams = lstQueryParams;
     }
 
     // The report's rows for the signed-in user: through the custodian filter when they have an owner, dates in the user's time zone.
@@ -18,10 +23,10 @@ public class getDataFromSQLandFormat
         // An object's query ("... from <table> where 1=1") passes the filter on its table's owner_id, selected or not.
         if (dsInput.Tables["p_sy_report"].Rows[0]["rpt_base_object"].ToString().ToLower() != "true")
             strSql += " and (" + SF.QueryForAFAdmin() + " " + SF.QueryForCustodianFilter() + ")";
-        DataTable dtData = hdd.GetDataTable(strSql);
+        DataTable dtData = hdd.GetDataTable(strSql, lstParams);
         if (dtData.Columns.Contains("owner_id"))
         {
-            DataSet dsSecuredData = SF.GetFilterDataset(strSql);
+            DataSet dsSecuredData = SF.GetFilterDataset(strSql, lstParams);
             if (dsSecuredData.Tables.Count > 0)
                 dtData = dsSecuredData.Tables[0].Copy();
         }

@@ -38,6 +38,8 @@ class TdsSession
                 if (message == null) break;
                 lock (db)
                 {
+                    // a reset of the connection (reused from the pool): SET options back to their defaults, its transaction rolled back
+                    if ((status & 0x18) != 0) fmtOnly = false;
                     if ((status & 0x18) != 0 && transaction != null) EndTransaction(false);
                     MemoryStream response = new MemoryStream();
                     BinaryWriter w = new BinaryWriter(response, Encoding.Unicode);
@@ -334,7 +336,10 @@ class TdsSession
             else if (position > 1) parameters.Add(new SqliteParameter(name, value ?? DBNull.Value));
             position++;
         }
+        // SET options of sp_executesql's statement last until it ends, as in a stored procedure
+        bool wasFmtOnly = fmtOnly;
         bool ok = RunStatements(w, sql ?? "", parameters, true);
+        fmtOnly = wasFmtOnly;
         w.Write((byte)0x79);
         w.Write(ok ? 0 : 1);
         Done(w, 0xFE, (ushort)(ok ? 0 : 0x02), 0xE0, 0);

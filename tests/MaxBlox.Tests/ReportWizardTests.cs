@@ -115,12 +115,19 @@ public class ReportWizardTests
         Browser b = SignedIn("afadmin", Wizard);
         b.Post(Z + "rbPredefinedObjects", V("txtReportName", "w7", "Source", "rbPredefinedObjects"));
         b.Post(button: Next0);
-        Assert.Equal(new[] { "--Select a query--", "1", "2" }, b.Options(Z + "cmbObject"));
+        Assert.Equal(new[] { "--Select a query--", "1", "2", "3" }, b.Options(Z + "cmbObject"));
         b.Post(Z + "cmbObject", V("cmbObject", "2"));
         Assert.Contains("txt_$customer$", b.Html);
         Assert.Contains("btn_Generate", b.Html);
         b.Post(values: V("txt_$customer$", "Globex"), button: Z + "btn_Generate");
         Assert.Equal("order_no,customer,grand_total;SO-1002,Globex,88", b.Report());
+        // A placeholder outside quotes takes the typed text as the value of a parameter.
+        Browser c = SignedIn("afadmin", Wizard);
+        c.Post(Z + "rbPredefinedObjects", V("txtReportName", "w7", "Source", "rbPredefinedObjects"));
+        c.Post(button: Next0);
+        c.Post(Z + "cmbObject", V("cmbObject", "3"));
+        c.Post(values: V("txt_$customer$", "Globex"), button: Z + "btn_Generate");
+        Assert.Equal("order_no,customer,grand_total;SO-1002,Globex,88", c.Report());
     }
 
     [Fact]

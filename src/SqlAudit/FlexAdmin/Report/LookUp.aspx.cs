@@ -11,7 +11,7 @@ public partial class LookUp : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        Theme = Session["theme"].ToString();
+        if (Session["theme"] != null) Theme = Session["theme"].ToString();
     }
 
     protected void Page_Load(object sender, EventArgs e)

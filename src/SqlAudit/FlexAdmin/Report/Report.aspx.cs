@@ -14,7 +14,7 @@ public partial class Report : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        Theme = Session["theme"].ToString();
+        if (Session["theme"] != null) Theme = Session["theme"].ToString();
         this.Title = "MaxBlox";
     }
 

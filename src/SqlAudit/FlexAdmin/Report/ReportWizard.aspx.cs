@@ -35,6 +35,7 @@ using System.Collections.Specialized;
         private List<Stream> m_streams;
         private int m_currentPageIndex;
         private bool bExport;
+        private List<SqlParameter> lstSqlParams = new List<SqlParameter>();
         #endregion //Declaration
 
         #region Runtime events
@@ -42,7 +43,7 @@ using System.Collections.Specialized;
         protected void Page_PreInit(object sender, EventArgs e)
         {
             //get the theme from the session and give it to the page
-            Theme = Session["Theme"].ToString();
+            if (Session["Theme"] != null) Theme = Session["Theme"].ToString();
             Title = "MaxBlox";
             hdd = new HDDatabase();
             hdds = new security();
@@ -125,7 +126,7 @@ using System.Collections.Specialized;
                 pk = Request.QueryString["PK"].ToString();
 
 
-            imgsearch.Attributes.Add("onclick", "javascript:openlookupwindow('wz_Report_owner_id','wz_Report_txt_owner_id','92','" + pk + "','" + Request.QueryString["pgs_id"].ToString() + "');");
+            imgsearch.Attributes.Add("onclick", "javascript:openlookupwindow('wz_Report_owner_id','wz_Report_txt_owner_id','92','" + HttpUtility.JavaScriptStringEncode(pk) + "','" + HttpUtility.JavaScriptStringEncode(Request.QueryString["pgs_id"].ToString()) + "');");
             if (IsEdit)
             {
                 if (Session["ReportInput"] != null)
@@ -254,7 +255,7 @@ using System.Collections.Specialized;
 
 
             Master M = new Master();
-            bool blnFlag = M.ProcessOperation(dsPageInfo, dsInputInfo, "INSERT");
+            bool blnFlag = M.ProcessOperation(dsPageInfo, dsInputInfo, "INSERT", SqlTrans);
             if(!blnFlag)
             {
                 lblMessage.Text = M.ErrorMessage;
@@ -428,7 +429,7 @@ using System.Collections.Specialized;
 
                               if (dsInputInfo.Tables["p_sy_report"].Rows[0]["rpt_base_object"].ToString().ToLower() == "true")
                               {
-                                  getDataFromSQLandFormat objData = new getDataFromSQLandFormat(strsql);
+                                  getDataFromSQLandFormat objData = new getDataFromSQLandFormat(strsql, lstSqlParams);
                                   DataTable dtData = objData.getData(ref dsInputInfo);
                                   dsInputInfo.Tables.Add(dtData.Copy());
                                   objData = null;
@@ -441,7 +442,7 @@ using System.Collections.Specialized;
                               }
                               else
                               {
-                                  getDataFromSQLandFormat objData = new getDataFromSQLandFormat(strsql);
+                                  getDataFromSQLandFormat objData = new getDataFromSQLandFormat(strsql, lstSqlParams);
                                   DataTable dtData = objData.getData(ref dsInputInfo);
                                   objData = null;
                                   dsInputInfo.Tables.Add(dtData.Copy());
@@ -461,7 +462,7 @@ using System.Collections.Specialized;
                               rptViewer.LocalReport.EnableExternalImages = true;
 
                               rptViewer.LocalReport.Refresh();
-                              memStr.Dispose();
+                              if (memStr != null) memStr.Dispose();
                           }
                           bool fExport;
                           fExport = getExportValue();
@@ -1243,6 +1244,8 @@ using System.Collections.Specialized;
                             SqlCon.Open();
                             ObjName = getSql();
                             System.Data.SqlClient.SqlCommand SqlCom = new System.Data.SqlClient.SqlCommand(ObjName);
+                            foreach (SqlParameter p in lstSqlParams)
+                                SqlCom.Parameters.AddWithValue(p.ParameterName, p.Value);
                             SqlCom.Connection = SqlCon;
                             System.Data.SqlClient.SqlDataReader SqlDR = SqlCom.ExecuteReader(CommandBehavior.SchemaOnly);
                             DataTable dtSchema = SqlDR.GetSchemaTable();
@@ -1789,16 +1792,23 @@ using System.Collections.Specialized;
             Hashtable htParam = new Hashtable();
             htParam = getParameters("$", ref htParam);
             htParam = getParameters("#", ref htParam);
+            lstSqlParams.Clear();
             foreach (string sTable in htParam.Keys)
             {
+                string sValue;
                 if (sTable.StartsWith("#") && sTable.EndsWith("#"))
                 {
-                    SQL = SQL.Replace(sTable, (GetLocalizedDateTime(sTable) ?? "").Replace("'", "''"));
+                    sValue = GetLocalizedDateTime(sTable) ?? "";
                 }
                 else
                 {
-                    SQL = SQL.Replace(sTable, (Request.Form["ctl00$ContentPlaceHolder3$wz_Report$txt_" + sTable] ?? "").Replace("'", "''"));
+                    sValue = Request.Form["ctl00$ContentPlaceHolder3$wz_Report$txt_" + sTable] ?? "";
                 }
+                // The value goes as a parameter; a placeholder inside a longer string literal stays in it, its quotes doubled.
+                string sName = "@p" + lstSqlParams.Count;
+                lstSqlParams.Add(new SqlParameter(sName, sValue));
+                string sQuoted = SQL.Replace("'" + sTable + "'", sName);
+                SQL = System.Text.RegularExpressions.Regex.Replace(sQuoted, System.Text.RegularExpressions.Regex.Escape(sTable), m => sQuoted.Substring(0, m.Index).Split('\'').Length % 2 == 0 ? sValue.Replace("'", "''") : sName);
             }
             return SQL;
         }
@@ -2438,7 +2448,7 @@ using System.Collections.Specialized;
                     float pageheight = 8.0f;
                     if (dsInputInfo.Tables["p_sy_report"].Rows[0]["rpt_base_object"].ToString().ToLower() == "true")
                     {
-                        getDataFromSQLandFormat objData = new getDataFromSQLandFormat(strsql);
+                        getDataFromSQLandFormat objData = new getDataFromSQLandFormat(strsql, lstSqlParams);
                         DataTable dtData = objData.getData(ref dsInputInfo);
                         objData = null;
                         if (dtData != null)
@@ -2456,7 +2466,7 @@ using System.Collections.Specialized;
                     }
                     else
                     {
-                        getDataFromSQLandFormat objData = new getDataFromSQLandFormat(strsql);
+                        getDataFromSQLandFormat objData = new getDataFromSQLandFormat(strsql, lstSqlParams);
                         DataTable dtData = objData.getData(ref dsInputInfo);
                         objData = null;
                         dsInputInfo.Tables.Add(dtData.Copy());
@@ -2742,6 +2752,8 @@ using System.Collections.Specialized;
                         sCommaSep = sCommaSep.TrimEnd(',');
                     }
                 }
+                if (sCommaSep == "")
+                    sCommaSep = "''";
                 string Sql = "select mem_id,mem_name from sy_acr_mem where acr_id = '1b8bcdd101823723' and mem_value1 = 'true' and mem_id not in (" + sCommaSep + ") order by mem_name";
                 DataTable dtType = hdd.GetDataTable(Sql);
                 if (dtType != null)

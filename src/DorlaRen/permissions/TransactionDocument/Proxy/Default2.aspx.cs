@@ -173,7 +173,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
 
         protected void Page_PreInit(object sender, EventArgs e)
         {
-            Theme = Session["theme"].ToString();
+            if (Session["theme"] != null) Theme = Session["theme"].ToString();
             this.Title = "MaxBlox";
 
         }
@@ -390,9 +390,15 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
             bool blnFlag = true;
             ScreenReader SR = new ScreenReader();
             FillInputData(dsePageInfo, dseInputInfo);
-            ExecuteCommand();
             Master mm = new Master();
-            blnFlag = mm.ProcessOperation(dsePageInfo, dseInputInfo, "INSERT");
+            using (SqlConnection SqlCon = new SqlConnection(Session["dbcon"].ToString()))
+            {
+                SqlCon.Open();
+                SqlTransaction SqlTrans = SqlCon.BeginTransaction();
+                ExecuteCommand(SqlTrans);
+                blnFlag = mm.ProcessOperation(dsePageInfo, dseInputInfo, "INSERT", SqlTrans);
+                if (blnFlag) SqlTrans.Commit(); else SqlTrans.Rollback();
+            }
             if (!blnFlag)
                 lblmessage.Text = wrapItAsMessage("<img src=\"Images/error.gif\" alt=\"Error\"></img>&nbsp;Data Update not successful. Error: " + mm.ErrorMessage, true);
             else
@@ -407,7 +413,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
 
         private void setData(bool IsEdit)
         {
-            if (dseInputInfo.Tables["p_transaction_document"] != null && dseInputInfo.Tables["p_transaction_document"].Rows[0] != null)
+            if (dseInputInfo.Tables["p_transaction_document"] != null && dseInputInfo.Tables["p_transaction_document"].Rows.Count > 0)
             {
                 
                 if (IsEdit)
@@ -736,7 +742,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
             {
                 try
                 {
-                    UpdateData();
+                    if (!UpdateData()) return;
                    string strQS = getRefURL();
 
                    if (strQS.Length > 0)
@@ -970,7 +976,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                     arrURLHist = (System.Collections.ArrayList)System.Web.HttpContext.Current.Session["URLs"];
 
                     if (arrURLHist[arrURLHist.Count - 1].ToString().Contains("&VMODE=1")
-                        && Request.QueryString["PK"] == System.Web.HttpContext.Current.Session["PK"])
+                        && Request.QueryString["PK"] == (System.Web.HttpContext.Current.Session["PK"] as string))
                     {
                         arrURLHist.RemoveAt(arrURLHist.Count - 1);
                     }
@@ -1010,7 +1016,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                     arrURLHist = (System.Collections.ArrayList)System.Web.HttpContext.Current.Session["URLs"];
 
                     if (arrURLHist[arrURLHist.Count - 1].ToString().Contains("&VMODE=1")
-                        && Request.QueryString["PK"] == System.Web.HttpContext.Current.Session["PK"])
+                        && Request.QueryString["PK"] == (System.Web.HttpContext.Current.Session["PK"] as string))
                     {
                         arrURLHist.RemoveAt(arrURLHist.Count - 1);
                     }
@@ -1769,6 +1775,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                 catch (Exception err)
                 {
                     LogWriter.WriteLog("Error : FillInputData :" + err.Message);
+                    throw;
                 }
                 return;
             }
@@ -1801,9 +1808,9 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                 }
             }
 
-            private void ExecuteCommand()
+            private void ExecuteCommand(SqlTransaction SqlTrans)
             {
-                HDDatabase Hdd = new HDDatabase();
+                HDDatabase Hdd = new HDDatabase(SqlTrans);
                 try
                 {
                     if ((Request.QueryString["PK"] != null))
