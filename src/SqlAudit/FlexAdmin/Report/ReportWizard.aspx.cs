@@ -1941,8 +1941,8 @@ using System.Collections.Specialized;
             string strRet = "";
             foreach (DataRow dr in dtAttribute.Rows)
             {
-                string sAttribolog_id = dr["attrib_id"].ToString();
-                strRet = strRet + " [" + sObjectName + "].[" + sAttribolog_id + "],";
+                string sAttribId = dr["attrib_id"].ToString();
+                strRet = strRet + " [" + sObjectName + "].[" + sAttribId + "],";
             }
             strRet = strRet.Trim();
             if (strRet.EndsWith(","))
