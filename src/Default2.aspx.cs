@@ -831,16 +831,15 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                     if (addbuttonsCell == null)
                         return;
 
-                    ImageButton btnedit = new ImageButton();
-                    btnedit = new ImageButton();
-                    btnedit.ID = "btnCpyTop";
-                    btnedit.ToolTip = "Copy";
-                    btnedit.CausesValidation = false;
-                    btnedit.ImageUrl = "images/mb_button_copy.gif";
-                    btnedit.Click += new System.Web.UI.ImageClickEventHandler(this.btnCpy_Click);
-                    addbuttonsCell.Controls.Add(btnedit);
+                    ImageButton btncopy = new ImageButton();
+                    btncopy.ID = "btnCpyTop";
+                    btncopy.ToolTip = "Copy";
+                    btncopy.CausesValidation = false;
+                    btncopy.ImageUrl = "images/mb_button_copy.gif";
+                    btncopy.Click += new System.Web.UI.ImageClickEventHandler(this.btnCpy_Click);
+                    addbuttonsCell.Controls.Add(btncopy);
                     addbuttonsCell.Controls.Add(new LiteralControl("&nbsp;"));
-                    cCell = (Control)addbuttonsCell;
+                    cCell = addbuttonsCell;
                 }
                 catch (Exception exc)
                 {
@@ -857,28 +856,25 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                     if (addbuttonsCell == null)
                         return;
 
-                    ImageButton btnedit = new ImageButton();
-                    btnedit = new ImageButton();
-                    btnedit.ID = "btnDelTop";
-                    btnedit.ToolTip = "Delete";
-                    btnedit.CausesValidation = false;
-                    btnedit.ImageUrl = "images/mb_button_delete.gif";
+                    ImageButton btndelete = new ImageButton();
+                    btndelete.ID = "btnDelTop";
+                    btndelete.ToolTip = "Delete";
+                    btndelete.CausesValidation = false;
+                    btndelete.ImageUrl = "images/mb_button_delete.gif";
 
-                    DataTable dt = new DataTable();
-                    dt = dsePageInfo.Tables["Page"];
+                    DataTable dt = dsePageInfo.Tables["Page"];
 
                     string strTableName = dt.Rows[0]["page_table_name"].ToString();
                     string strQry = "select * from " + strTableName + " where af_row_id = '" + Request.QueryString["PK"].ToString().Replace("'", "''") + "'";
                     HDDatabase Hdd = new HDDatabase();
-                    DataTable dsevalue = new DataTable();
-                    dsevalue = Hdd.GetDataTable(strQry);
+                    DataTable dsevalue = Hdd.GetDataTable(strQry);
                     string strPKValue = dsevalue.Rows[0][2].ToString();
 
-                    btnedit.OnClientClick = "javascript:if(!confirm(" + @"""Are you sure you want to delete this Record ?""" + ")){return false;};";
-                    btnedit.Click += new System.Web.UI.ImageClickEventHandler(this.btnDel_Click);
-                    addbuttonsCell.Controls.Add(btnedit);
+                    btndelete.OnClientClick = "javascript:if(!confirm(" + @"""Are you sure you want to delete this Record ?""" + ")){return false;};";
+                    btndelete.Click += new System.Web.UI.ImageClickEventHandler(this.btnDel_Click);
+                    addbuttonsCell.Controls.Add(btndelete);
                     addbuttonsCell.Controls.Add(new LiteralControl("&nbsp;"));
-                    cCell = (Control)addbuttonsCell;
+                    cCell = addbuttonsCell;
                 }
                 catch (Exception exc)
                 {
@@ -897,7 +893,6 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                         return;
 
                     ImageButton btnedit = new ImageButton();
-                    btnedit = new ImageButton();
                     btnedit.ID = "btnEditTop";
                     btnedit.ImageUrl = "images/mb_button_edit.gif";
                     btnedit.ToolTip = "Edit";
@@ -905,7 +900,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                     btnedit.Click += new System.Web.UI.ImageClickEventHandler(this.btnEdit_Click);
                     addbuttonsCell.Controls.Add(btnedit);
                     addbuttonsCell.Controls.Add(new LiteralControl("&nbsp;"));
-                    cCell = (Control)addbuttonsCell;
+                    cCell = addbuttonsCell;
                 }
                 catch (Exception exc)
                 {
@@ -972,8 +967,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
             {
                 try
                 {
-                    System.Collections.ArrayList arrURLHist = new System.Collections.ArrayList();
-                    arrURLHist = (System.Collections.ArrayList)System.Web.HttpContext.Current.Session["URLs"];
+                    System.Collections.ArrayList arrURLHist = (System.Collections.ArrayList)System.Web.HttpContext.Current.Session["URLs"];
 
                     if (arrURLHist[arrURLHist.Count - 1].ToString().Contains("&VMODE=1")
                         && Request.QueryString["PK"] == (System.Web.HttpContext.Current.Session["PK"] as string))
@@ -983,7 +977,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
 
                     string strURL = Request.Url.ToString().ToLower();
 
-                    strURL = strURL.ToString().Replace("&vmode=1", "").Replace("&vmode=0", "");
+                    strURL = strURL.Replace("&vmode=1", "").Replace("&vmode=0", "");
 
                     if (strURL != ""
                         && Request.QueryString["PK"] != null)
@@ -994,10 +988,6 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                             {
                                 strURL = strURL + "&MK=" + System.Web.HttpContext.Current.Session["PK"].ToString();
                             }
-                        }
-                        else
-                        {
-                            strURL = strURL;
                         }
                         Response.Redirect(strURL, true);
                     }
@@ -1012,8 +1002,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
             {
                 try
                 {
-                    System.Collections.ArrayList arrURLHist = new System.Collections.ArrayList();
-                    arrURLHist = (System.Collections.ArrayList)System.Web.HttpContext.Current.Session["URLs"];
+                    System.Collections.ArrayList arrURLHist = (System.Collections.ArrayList)System.Web.HttpContext.Current.Session["URLs"];
 
                     if (arrURLHist[arrURLHist.Count - 1].ToString().Contains("&VMODE=1")
                         && Request.QueryString["PK"] == (System.Web.HttpContext.Current.Session["PK"] as string))
@@ -1023,7 +1012,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
 
                     string strURL = Request.Url.ToString();
 
-                    strURL = strURL.ToString().Replace("&vmode=1", "").Replace("&vmode=0", "").Replace("&VMODE=1", "").Replace("&VMODE=0", "");
+                    strURL = strURL.Replace("&vmode=1", "").Replace("&vmode=0", "").Replace("&VMODE=1", "").Replace("&VMODE=0", "");
 
                     System.Text.StringBuilder sb1 = new System.Text.StringBuilder(strURL);
                     sb1.Append("&CPY=0");
@@ -1039,10 +1028,6 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                             {
                                 strURL = strURL + "&MK=" + System.Web.HttpContext.Current.Session["PK"].ToString();
                             }
-                        }
-                        else
-                        {
-                            strURL = strURL;
                         }
                         Response.Redirect(strURL, true);
                     }
@@ -1241,7 +1226,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                     p_transaction_document_master_object.SelectedValue + "','" +
                     p_trans_doc_grand_total_grand_total_attrib_id.SelectedValue + "','" +
                     p_trans_doc_grand_total_associated_child_attrib_id.SelectedValue + "',1,'" +
-                    Convert.ToBoolean(p_trans_doc_grand_total_active.Checked) + "','" +
+                    p_trans_doc_grand_total_active.Checked + "','" +
                     SR.getHashKey() + "','" +
                     Session["user_afrowid"].ToString() + "','" +
                     DateTime.UtcNow + "','" +
@@ -1357,7 +1342,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                     insertcmd.CommandText = "update sy_trans_doc_grand_total set page_id = '" + p_transaction_document_master_object.SelectedValue + "'" +
                         ", grand_total_attrib_id = '" + p_trans_doc_grand_total_grand_total_attrib_id.SelectedValue + "'" +
                         ", associated_child_attrib_id='" + p_trans_doc_grand_total_associated_child_attrib_id.SelectedValue + "'" +
-                        ",seq=1,active='" + Convert.ToBoolean(p_trans_doc_grand_total_active.Checked) + "'" +
+                        ",seq=1,active='" + p_trans_doc_grand_total_active.Checked + "'" +
                         ",modified_by='" + Session["user_afrowid"].ToString() + "'" +
                         ",modified_at='" + DateTime.UtcNow + "'" +
                         ",owner_id = '" + p_transaction_document_owner_id.SelectedValue + "'" +
