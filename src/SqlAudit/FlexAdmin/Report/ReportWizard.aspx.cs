@@ -360,7 +360,7 @@ using System.Collections.Specialized;
                 if (dsInputInfo.Tables["p_sy_report_att"] != null)
                 {
                     if (dtAttribute == null)
-                        dtAttribute = (DataTable)dsInputInfo.Tables["p_sy_report_att"];
+                        dtAttribute = dsInputInfo.Tables["p_sy_report_att"];
                 }
             }
 
@@ -1373,20 +1373,17 @@ using System.Collections.Specialized;
         {
             if (fillInputData(ref dsInputInfo))
             {
+                if (Session["ReportInput"] == null)
                 {
-                    if (Session["ReportInput"] == null)
-                    {
-                        Session.Add("ReportInput", dsInputInfo);
-                    }
-                    else
-                    {
-                        Session["ReportInput"] = dsInputInfo;
-                    }
+                    Session.Add("ReportInput", dsInputInfo);
+                }
+                else
+                {
+                    Session["ReportInput"] = dsInputInfo;
                 }
                 string outPutParams = "<script language='javascript'>window.open('ReportFrame.aspx','ReportWindow','menubar=no,resizable=yes,scrollbars=no,height=600,width=800,top=50,left=100')</script>";
 
                 this.Page.RegisterStartupScript("ReportWindow", outPutParams);
-                outPutParams.GetType();
 
 
             }
