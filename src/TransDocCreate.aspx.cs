@@ -14,7 +14,7 @@ public partial class Default2
 {
     protected void Page_Load(object sender, EventArgs e)
     {
-        if ((Session["p_external_user_id"] == null))
+        if (Session["p_external_user_id"] == null)
         {
             Server.Transfer("LogIn.aspx");
         }
@@ -37,7 +37,7 @@ public partial class Default2
                 {
                     sql = "Transaction_Document_Master_Add_2";
                     dr1 = get_dataset(System.Data.CommandType.StoredProcedure, sql);
-                    while (((dr1.Read())))
+                    while (dr1.Read())
                     {
                         p_transaction_document_owner_id.SelectedValue = split_text(dr1["owner_id"].ToString());
                         p_transaction_document_sort_by.Text = dr1["sequence"].ToString();
@@ -45,7 +45,7 @@ public partial class Default2
                         p_transaction_document_created_at.Value = dr1["created_at"].ToString();
                         p_transaction_document_af_row_id.Value = dr1["af_row_id"].ToString();
                     }
-                    if (!((dr1.IsClosed)))
+                    if (!dr1.IsClosed)
                     {
                         dr1.Close();
                     }
@@ -76,7 +76,7 @@ public partial class Default2
                     sql = "Transaction_Document_Master_Update_1";
                     db.AddWithValue("p_row_id", Request.QueryString["u"]);
                     dr = get_dataset(System.Data.CommandType.StoredProcedure, sql);
-                    while (((dr.Read())))
+                    while (dr.Read())
                     {
 
                         p_transaction_document_owner_id.SelectedValue = split_text(dr["owner_id"].ToString());
@@ -122,7 +122,7 @@ public partial class Default2
                         p_trans_doc_grand_total_active.Checked = !System.Convert.IsDBNull(dr["gt_active"]) && System.Convert.ToBoolean(dr["gt_active"]);
                         p_trans_doc_grand_total_af_row_id.Value = dr["gt_af_row_id"].ToString();
                     }
-                    if (!((dr.IsClosed)))
+                    if (!dr.IsClosed)
                     {
                         dr.Close();
                     }
@@ -506,7 +506,7 @@ public partial class Default2
             Control redirectctrl = (Control)enumerator.Current;
             if (redirectctrl is Button)
             {
-                if (((redirectctrl.ID + "") == "btncreatetotal") == true)
+                if (redirectctrl.ID == "btncreatetotal")
                 {
                     Button redirectbtn = (Button)redirectctrl;
                     redirectbtn.Enabled = false;
@@ -531,7 +531,7 @@ public partial class Default2
             Control redirectctrl = (Control)enumerator.Current;
             if (redirectctrl is Button)
             {
-                if (((redirectctrl.ID + "") == "btncreatetotal") == true)
+                if (redirectctrl.ID == "btncreatetotal")
                 {
                     Button redirectbtn = (Button)redirectctrl;
                     redirectbtn.Enabled = false;
