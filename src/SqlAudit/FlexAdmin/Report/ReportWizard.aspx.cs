@@ -788,9 +788,9 @@ using System.Collections.Specialized;
                 if (dr != null)
                 {
                     lblDesc.Text = dr["report_base_desc"].ToString();
-                    string ObjName = dr["report_base_sql"].ToString();
+                    string Sql = dr["report_base_sql"].ToString();
                     string ObjNameTable = cmbObject.SelectedItem.Text;
-                    if (ObjName.Contains("$") || ObjName.Contains("#"))
+                    if (Sql.Contains("$") || Sql.Contains("#"))
                     {
                         dr = null;
                         lstFields.Enabled = false;
@@ -817,9 +817,9 @@ using System.Collections.Specialized;
                     imgUp.Enabled = true;
                     imgDown.Enabled = true;
                     DataTable dtData = null;
-                    if (ObjName != "")
+                    if (Sql != "")
                     {
-                        dtData = hdd.GetDataTable(ObjName);
+                        dtData = hdd.GetDataTable(Sql);
                         if (dtData != null)
                         {
                             ListItem li;
@@ -1236,14 +1236,14 @@ using System.Collections.Specialized;
                     if (dr != null)
                     {
                         lblDesc.Text = dr["report_base_desc"].ToString();
-                        string ObjName = dr["report_base_sql"].ToString();
+                        string Sql = dr["report_base_sql"].ToString();
                         string ObjNameTable = cmbObject.SelectedItem.Text;
-                        if (ObjName.Contains("$") || ObjName.Contains("#"))
+                        if (Sql.Contains("$") || Sql.Contains("#"))
                         {
                             System.Data.SqlClient.SqlConnection SqlCon = new System.Data.SqlClient.SqlConnection(Session["dbcon"].ToString());
                             SqlCon.Open();
-                            ObjName = getSql();
-                            System.Data.SqlClient.SqlCommand SqlCom = new System.Data.SqlClient.SqlCommand(ObjName);
+                            Sql = getSql();
+                            System.Data.SqlClient.SqlCommand SqlCom = new System.Data.SqlClient.SqlCommand(Sql);
                             foreach (SqlParameter p in lstSqlParams)
                                 SqlCom.Parameters.AddWithValue(p.ParameterName, p.Value);
                             SqlCom.Connection = SqlCon;
@@ -1763,11 +1763,11 @@ using System.Collections.Specialized;
         private string getPredefinedSQL(string SQL_id)
         {
             HDDatabase hdd = new HDDatabase(Session["dbcon"].ToString());
-            string ObjName = hdd.GetColumnValue("Select report_base_sql from sy_report_sql where report_base_id=" + SQL_id);
+            string Sql = hdd.GetColumnValue("Select report_base_sql from sy_report_sql where report_base_id=" + SQL_id);
             Hashtable htParam = new Hashtable();
             htParam = getParameters("$", ref htParam);
             htParam = getParameters("#", ref htParam);
-            if (ObjName.Contains("$") || ObjName.Contains("#"))
+            if (Sql.Contains("$") || Sql.Contains("#"))
             {
                 if (IsPostBack == false)
                 {
@@ -1775,13 +1775,13 @@ using System.Collections.Specialized;
                     lbFF.Visible = false;
                     ddlFileFormat.Visible = false;
                     lnkExport.Visible = false;
-                    ObjName = "";
+                    Sql = "";
                     htParam = null;
                     return "";
                 }
             }
-            ObjName = ReplaceParameters(ObjName);
-            return ObjName;
+            Sql = ReplaceParameters(Sql);
+            return Sql;
         }
 
         private string ReplaceParameters(string SQL)
@@ -1790,22 +1790,22 @@ using System.Collections.Specialized;
             htParam = getParameters("$", ref htParam);
             htParam = getParameters("#", ref htParam);
             lstSqlParams.Clear();
-            foreach (string sTable in htParam.Keys)
+            foreach (string sParameter in htParam.Keys)
             {
                 string sValue;
-                if (sTable.StartsWith("#") && sTable.EndsWith("#"))
+                if (sParameter.StartsWith("#") && sParameter.EndsWith("#"))
                 {
-                    sValue = GetLocalizedDateTime(sTable) ?? "";
+                    sValue = GetLocalizedDateTime(sParameter) ?? "";
                 }
                 else
                 {
-                    sValue = Request.Form["ctl00$ContentPlaceHolder3$wz_Report$txt_" + sTable] ?? "";
+                    sValue = Request.Form["ctl00$ContentPlaceHolder3$wz_Report$txt_" + sParameter] ?? "";
                 }
                 // The value goes as a parameter; a placeholder inside a longer string literal stays in it, its quotes doubled.
                 string sName = "@p" + lstSqlParams.Count;
                 lstSqlParams.Add(new SqlParameter(sName, sValue));
-                string sQuoted = SQL.Replace("'" + sTable + "'", sName);
-                SQL = System.Text.RegularExpressions.Regex.Replace(sQuoted, System.Text.RegularExpressions.Regex.Escape(sTable), m => sQuoted.Substring(0, m.Index).Split('\'').Length % 2 == 0 ? sValue.Replace("'", "''") : sName);
+                string sQuoted = SQL.Replace("'" + sParameter + "'", sName);
+                SQL = System.Text.RegularExpressions.Regex.Replace(sQuoted, System.Text.RegularExpressions.Regex.Escape(sParameter), m => sQuoted.Substring(0, m.Index).Split('\'').Length % 2 == 0 ? sValue.Replace("'", "''") : sName);
             }
             return SQL;
         }
@@ -2302,24 +2302,24 @@ using System.Collections.Specialized;
                 DataRow dr = hdd.GetTableRow("select * from sy_report_sql where report_base_id=" + cmbObject.SelectedItem.Value);
                 if (dr != null)
                 {
-                    string ObjName = dr["report_base_sql"].ToString();
+                    string Sql = dr["report_base_sql"].ToString();
                     int iStart = 0;
-                    while (iStart < ObjName.Length && iStart != -1)
+                    while (iStart < Sql.Length && iStart != -1)
                     {
                         string sParamName = "";
-                        iStart = ObjName.IndexOf(sChar, iStart);
+                        iStart = Sql.IndexOf(sChar, iStart);
                         if (iStart != -1)
                         {
-                            int iEnd = ObjName.IndexOf(sChar, iStart + 1);
+                            int iEnd = Sql.IndexOf(sChar, iStart + 1);
                             if (iEnd == -1)
                             {
-                                iEnd = ObjName.Length - iStart;
+                                iEnd = Sql.Length - iStart;
                             }
                             else
                             {
                                 iEnd = iEnd - iStart + 1;
                             }
-                            sParamName = ObjName.Substring(iStart, iEnd);
+                            sParamName = Sql.Substring(iStart, iEnd);
                             sParamName = sParamName.TrimEnd('\'');
                             if (!hsParam.Contains(sParamName))
                             {
