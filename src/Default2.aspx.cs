@@ -1256,7 +1256,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
             private bool UpdateTransDocTotals()
             {
                 HDDatabase Hdd = new HDDatabase();
-                SqlCommand insertcmd = new SqlCommand();
+                SqlCommand updatecmd = new SqlCommand();
                 bool flag = false;
                 string strTransDocPk = "";
                 try
@@ -1266,13 +1266,13 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
 
                         strTransDocPk = Request.QueryString["PK"].ToString().Replace("'", "''");
                     }
-                    insertcmd.CommandText = "Update sy_trans_doc_totals set trans_doc = " +
+                    updatecmd.CommandText = "Update sy_trans_doc_totals set trans_doc = " +
                     "'" + strTransDocPk + "'" +
                     ",page_id='" + p_transaction_document_child_object.SelectedValue + "'" +
                     ",attrib_id='" + DDChildFields.SelectedValue + "'" +
                     " where af_row_id = '" + hftotalsafrowid.Value.Replace("'", "''") + "'";
 
-                    Hdd.ExecuteCmdObj(insertcmd);
+                    Hdd.ExecuteCmdObj(updatecmd);
                     flag = true;
                 }
                 catch (Exception ex)
@@ -1287,7 +1287,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
             {
                 bool flag = false;
                 HDDatabase Hdd = new HDDatabase();
-                SqlCommand insertcmd = new SqlCommand();
+                SqlCommand updatecmd = new SqlCommand();
                 string strTransDocPk = "";
                 try
                 {
@@ -1296,7 +1296,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
 
                         strTransDocPk = Request.QueryString["PK"].ToString().Replace("'", "''");
                     }
-                    insertcmd.CommandText = "Update sy_tax_fields set percentage_field = '" + dd_tax_percent_field1.SelectedValue + "'" +
+                    updatecmd.CommandText = "Update sy_tax_fields set percentage_field = '" + dd_tax_percent_field1.SelectedValue + "'" +
                         ",master_field='" + dd_tax_master_field1.SelectedValue + "'" +
                         ",child_field='" + dd_tax_child_field1.SelectedValue + "'" +
                         ",modified_by='" + Session["user_afrowid"].ToString() + "'" +
@@ -1305,9 +1305,9 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                         ",child_page_id = '" + p_transaction_document_child_object.SelectedValue + "'" +
                         " where seq=1 and master_object='" + strTransDocPk + "'";
 
-                    Hdd.ExecuteCmdObj(insertcmd);
+                    Hdd.ExecuteCmdObj(updatecmd);
 
-                    insertcmd.CommandText = "Update sy_tax_fields set percentage_field = '" + dd_tax_percent_field2.SelectedValue + "'" +
+                    updatecmd.CommandText = "Update sy_tax_fields set percentage_field = '" + dd_tax_percent_field2.SelectedValue + "'" +
                         ",master_field='" + dd_tax_master_field2.SelectedValue + "'" +
                         ",child_field='" + dd_tax_child_field2.SelectedValue + "'" +
                         ",modified_by='" + Session["user_afrowid"].ToString() + "'" +
@@ -1316,7 +1316,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                         ",child_page_id = '" + p_transaction_document_child_object.SelectedValue + "'" +
                         " where seq=2 and master_object='" + strTransDocPk + "'";
 
-                    Hdd.ExecuteCmdObj(insertcmd);
+                    Hdd.ExecuteCmdObj(updatecmd);
                     flag = true;
                 }
                 catch
@@ -1330,7 +1330,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
             {
                 bool flag = false;
                 HDDatabase Hdd = new HDDatabase();
-                SqlCommand insertcmd = new SqlCommand();
+                SqlCommand updatecmd = new SqlCommand();
                 string strTransDocPk = "";
                 try
                 {
@@ -1339,7 +1339,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
 
                         strTransDocPk = Request.QueryString["PK"].ToString().Replace("'", "''");
                     }
-                    insertcmd.CommandText = "update sy_trans_doc_grand_total set page_id = '" + p_transaction_document_master_object.SelectedValue + "'" +
+                    updatecmd.CommandText = "update sy_trans_doc_grand_total set page_id = '" + p_transaction_document_master_object.SelectedValue + "'" +
                         ", grand_total_attrib_id = '" + p_trans_doc_grand_total_grand_total_attrib_id.SelectedValue + "'" +
                         ", associated_child_attrib_id='" + p_trans_doc_grand_total_associated_child_attrib_id.SelectedValue + "'" +
                         ",seq=1,active='" + p_trans_doc_grand_total_active.Checked + "'" +
@@ -1350,7 +1350,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                         " where trans_doc = '" + strTransDocPk + "' and seq=1";
 
 
-                    Hdd.ExecuteCmdObj(insertcmd);
+                    Hdd.ExecuteCmdObj(updatecmd);
                     flag = true;
                 }
                 catch (Exception ex)
