@@ -1798,7 +1798,7 @@ public class Default2 :System.Web.UI.Page, System.Web.SessionState.IRequiresSess
                 HDDatabase Hdd = new HDDatabase(SqlTrans);
                 try
                 {
-                    if ((Request.QueryString["PK"] != null))
+                    if (Request.QueryString["PK"] != null)
                     {
                         string PKVal = Request.QueryString["PK"].ToString().Replace("'", "''");
                         string strSql = "delete from sy_trans_doc_totals where trans_doc = '" + PKVal + "'";
